@@ -15,7 +15,7 @@ namespace KFdCursoBD
     {
         /// <summary>
         /// The service contract is session-bound. After a reconnect every later call uses the new
-        /// channel, and the old channel is never closed here.
+        /// channel, and Set_Appserver aborts the old one.
         /// </summary>
         IKFdCursoWCF com;
         /// <summary>
@@ -36,7 +36,7 @@ namespace KFdCursoBD
         {}
 
         /// <summary>
-        /// Rebuilds the channel from the last endpoint values and logs in again. Only the retry
+        /// Rebuilds the channel from the last endpoint values and logs in again. Only the reconnect
         /// paths call it. Any exception it throws escapes without the COM wrapping the outer catch
         /// blocks give.
         /// </summary>
@@ -59,7 +59,8 @@ namespace KFdCursoBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKFdCursoWCF>(valueA, valueB).Channel;
         }       
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -73,19 +74,18 @@ namespace KFdCursoBD
                 return (vResult == null) ? DBNull.Value : vResult;
             }
             catch (FaultException e) { throw new System.Runtime.InteropServices.COMException(e.Message); }
-            catch (CommunicationException)
+            catch (CommunicationException e)
             {
-                // Only one retry is made. If the reconnect or the second call fails, that
-                // exception propagates out of the catch block unwrapped.
+                // The server may already have applied the delta, so it is not sent again: the
+                // channel is rebuilt for the next call and the client gets the error. If the
+                // reconnect fails, that exception propagates out of the catch block unwrapped.
                 InicializaServer();
-                vResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (vResult == null) ? DBNull.Value : vResult;
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                vResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (vResult == null) ? DBNull.Value : vResult;
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
             catch (Exception e) { throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message); }
         }
@@ -137,18 +137,18 @@ namespace KFdCursoBD
         }
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] vData;
-            // Anything other than DBNull must already be an object[]. Otherwise the cast throws
-            // InvalidCastException before the try, and it is not turned into a COMException.
-            if (!(Data is DBNull))
-                vData = (object[])Data;
-            else
-            {
-                vData = new object[1];
-                vData[0] = "";
-            }
+            object[] vData = null;
             try
             {
+                // Anything other than DBNull must already be an object[]. Otherwise the cast throws
+                // InvalidCastException, which becomes a COMException below.
+                if (!(Data is DBNull))
+                    vData = (object[])Data;
+                else
+                {
+                    vData = new object[1];
+                    vData[0] = "";
+                }
                 return com.AS_DataRequest(ProviderName, vData);
             }
             catch (FaultException e) { throw new COMException(e.Message); }
@@ -230,24 +230,24 @@ namespace KFdCursoBD
             }
 
             catch (FaultException faultEx) { throw new COMException(faultEx.Message); }
-            catch (CommunicationException ex) { p_data_out = 0; p_txtError = ex.Message; return 0; }
-            catch (TimeoutException timeoutEx) { p_data_out = 0; p_txtError = timeoutEx.Message; return 0; }
+            catch (CommunicationException ex) { p_data_out = 0; p_txtError = ex.Message; return 1; }
+            catch (TimeoutException timeoutEx) { p_data_out = 0; p_txtError = timeoutEx.Message; return 1; }
             catch (Exception ex) { throw new COMException(ex.Message); }
         }
         public int Generic(object pDataIN, out object pDataOUT)
         {
             object[] v_pDataIN;
-            // DBNull becomes a one-element array holding an empty string, because the contract
-            // needs an array.
-            if (pDataIN is DBNull)
-            {
-                v_pDataIN = new object[1];
-                v_pDataIN[0] = "";
-            }
-            else
-                v_pDataIN = (object[])pDataIN;
             try
             {
+                // DBNull becomes a one-element array holding an empty string, because the contract
+                // needs an array.
+                if (pDataIN is DBNull)
+                {
+                    v_pDataIN = new object[1];
+                    v_pDataIN[0] = "";
+                }
+                else
+                    v_pDataIN = (object[])pDataIN;
                 int result = com.Generic(v_pDataIN, out v_pDataIN);
                 pDataOUT = v_pDataIN;
                 return result;
@@ -334,25 +334,17 @@ namespace KFdCursoBD
                 return result;
             }
             catch (FaultException faultEx) { throw new COMException(faultEx.Message); }
-            catch (CommunicationException) 
+            catch (CommunicationException ex) 
             { 
-                // A reconnect retry is also made for EjecutarSQL. The input is cast again from the
-                // original argument because the first attempt may have replaced v_pDataIN.
+                // As in AS_ApplyUpdates, the server may already have run the statement, so it is
+                // not sent again: the channel is rebuilt for the next call.
                 InicializaServer(); 
-                object[] v_pDataIN2;
-                v_pDataIN2 = (object[])pDataIN;
-                result = com.EjecutarSQL(v_pDataIN2, out v_pDataIN2, out pStError);
-                pDataOUT = v_pDataIN2;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException) 
+            catch (TimeoutException ex) 
             { 
                 InicializaServer();
-                object[] v_pDataIN2;
-                v_pDataIN2 = (object[])pDataIN;
-                result = com.EjecutarSQL(v_pDataIN2, out v_pDataIN2, out pStError);
-                pDataOUT = v_pDataIN2;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }

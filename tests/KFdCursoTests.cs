@@ -4,8 +4,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text.RegularExpressions;
 
 using AppServer;
+using KFdCursoBD.ServiceReference;
 using Xunit;
 
 namespace KFdCursoBD.Tests
@@ -38,6 +40,26 @@ namespace KFdCursoBD.Tests
         public void Dispose()
         {
             host.Close();
+        }
+    }
+
+    /// <summary>
+    /// Applies each write, then drops the connection before its reply.
+    /// </summary>
+    public class LostReplyServer : Server, IKFdCursoWCF
+    {
+        object IKFdCursoWCF.AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        {
+            object result = AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+            OperationContext.Current.Channel.Abort();
+            return result;
+        }
+
+        int IKFdCursoWCF.EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        {
+            int result = EjecutarSQL(pDataIN, out pDataOUT, out pStError);
+            OperationContext.Current.Channel.Abort();
+            return result;
         }
     }
 
@@ -77,6 +99,13 @@ namespace KFdCursoBD.Tests
                 Assert.Equal(new object[] { "usuario", "clave" }, (object[])dataOut);
                 Assert.Equal(1, curso.ProgramLogin(new object[] { "" }, out dataOut, out error));
                 Assert.Equal("Usuario no valido", error);
+            }
+            int port = ServerFixture.FreePort();
+            ServiceHost host = Server.Open(port);
+            using (var lost = LoggedIn(port))
+            {
+                host.Abort();
+                Assert.Equal(1, lost.ProgramLogin(new object[] { "usuario", "clave" }, out dataOut, out error));
             }
         }
 
@@ -245,7 +274,6 @@ namespace KFdCursoBD.Tests
             ServiceHost host = Server.Open(port);
             using (var curso = LoggedIn(port))
             using (var retried = LoggedIn(port))
-            using (var other = LoggedIn(port))
             using (var refused = LoggedIn(port, ""))
             {
                 host.Abort();
@@ -257,9 +285,35 @@ namespace KFdCursoBD.Tests
                     Assert.EndsWith("Exception" + "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", e.Message);
                     object prms = "parametro";
                     Assert.StartsWith("AS_GetRecords(", (string)retried.AS_GetRecords("proveedor", 1, out count, 0, "SELECT 1", ref prms, ref owner));
-                    Assert.Equal(0, other.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
                     Assert.Equal("Usuario no valido", Assert.Throws<COMException>(() => refused.AS_GetRecords("proveedor", 1, out count, 0, "SELECT 1", ref prms, ref owner)).Message);
                     Assert.Contains("ProgramLogin([\"usuario\", \"clave\"])", server.Printed.ToString().Substring(printed));
+                }
+                finally
+                {
+                    host.Close();
+                }
+            }
+        }
+
+        [Fact]
+        public void AWriteWhoseReplyIsLost_IsNotSentAgainButTheChannelIsRebuilt()
+        {
+            int port = ServerFixture.FreePort();
+            var host = new ServiceHost(typeof(LostReplyServer));
+            host.AddServiceEndpoint(typeof(IKFdCursoWCF), new NetTcpBinding(SecurityMode.None),
+                "net.tcp://localhost:" + port + "/" + nameof(IKFdCursoWCF));
+            host.Open();
+            using (var curso = LoggedIn(port))
+            {
+                int printed = server.Printed.ToString().Length;
+                try
+                {
+                    Assert.Throws<COMException>(() => curso.EjecutarSQL(new object[] { "DELETE FROM T" }, out dataOut, out error));
+                    Assert.Throws<COMException>(() => curso.AS_ApplyUpdates("proveedor", new byte[] { 1 }, 0, out count, ref owner));
+                    Assert.Equal(1, curso.Generic(new object[] { "consulta" }, out dataOut));
+                    string sent = server.Printed.ToString().Substring(printed);
+                    Assert.Single(Regex.Matches(sent, "EjecutarSQL"));
+                    Assert.Single(Regex.Matches(sent, "AS_ApplyUpdates"));
                 }
                 finally
                 {
