@@ -4,7 +4,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 
 using AppServer;
 using KFdCursoBD.ServiceReference;
@@ -44,22 +46,69 @@ namespace KFdCursoBD.Tests
     }
 
     /// <summary>
-    /// Applies each write, then drops the connection before its reply.
+    /// A stand-in host behind a proxy that passes each connection on to it, but drops the
+    /// connection in place of the reply to a request that names one of the writes: the write is
+    /// applied and its reply lost.
     /// </summary>
-    public class LostReplyServer : Server, IKFdCursoWCF
+    public class LostReplyProxy : IDisposable
     {
-        object IKFdCursoWCF.AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
+        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        readonly ServiceHost host = new ServiceHost(typeof(Server));
+
+        public int Port { get { return ((IPEndPoint)listener.LocalEndpoint).Port; } }
+
+        public LostReplyProxy(params string[] writes)
         {
-            object result = AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-            OperationContext.Current.Channel.Abort();
-            return result;
+            int serverPort = ServerFixture.FreePort();
+            listener.Start();
+            // The host listens on its own port but answers to the proxy's address, which is the
+            // one the clients put in their messages.
+            host.AddServiceEndpoint(typeof(IKFdCursoWCF), new NetTcpBinding(SecurityMode.None),
+                "net.tcp://localhost:" + Port + "/" + nameof(IKFdCursoWCF), new Uri("net.tcp://localhost:" + serverPort + "/" + nameof(IKFdCursoWCF)));
+            host.Open();
+            Start(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        Socket client = listener.AcceptSocket(), server = new TcpClient("localhost", serverPort).Client;
+                        bool write = false;
+                        Start(() => Pass(client, server, text => { write |= Array.Exists(writes, text.Contains); return false; }));
+                        Start(() => Pass(server, client, text => write));
+                    }
+                }
+                catch (Exception) { } // the listener has stopped
+            });
         }
 
-        int IKFdCursoWCF.EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
+        static void Start(ThreadStart work)
         {
-            int result = EjecutarSQL(pDataIN, out pDataOUT, out pStError);
-            OperationContext.Current.Channel.Abort();
-            return result;
+            new Thread(work) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// Copies what one socket receives to the other, until either closes or drop says to drop
+        /// what was received; then closes both.
+        /// </summary>
+        static void Pass(Socket from, Socket to, Func<string, bool> drop)
+        {
+            var buffer = new byte[65536];
+            int read;
+            try
+            {
+                while ((read = from.Receive(buffer)) > 0 && !drop(Encoding.UTF8.GetString(buffer, 0, read)))
+                    to.Send(buffer, read, SocketFlags.None);
+            }
+            catch (Exception) { } // the other direction has closed the sockets
+            from.Close();
+            to.Close();
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+            host.Close();
         }
     }
 
@@ -298,27 +347,16 @@ namespace KFdCursoBD.Tests
         [Fact]
         public void AWriteWhoseReplyIsLost_IsNotSentAgainButTheChannelIsRebuilt()
         {
-            int port = ServerFixture.FreePort();
-            var host = new ServiceHost(typeof(LostReplyServer));
-            host.AddServiceEndpoint(typeof(IKFdCursoWCF), new NetTcpBinding(SecurityMode.None),
-                "net.tcp://localhost:" + port + "/" + nameof(IKFdCursoWCF));
-            host.Open();
-            using (var curso = LoggedIn(port))
+            using (var proxy = new LostReplyProxy("EjecutarSQL", "AS_ApplyUpdates"))
+            using (var curso = LoggedIn(proxy.Port))
             {
                 int printed = server.Printed.ToString().Length;
-                try
-                {
-                    Assert.Throws<COMException>(() => curso.EjecutarSQL(new object[] { "DELETE FROM T" }, out dataOut, out error));
-                    Assert.Throws<COMException>(() => curso.AS_ApplyUpdates("proveedor", new byte[] { 1 }, 0, out count, ref owner));
-                    Assert.Equal(1, curso.Generic(new object[] { "consulta" }, out dataOut));
-                    string sent = server.Printed.ToString().Substring(printed);
-                    Assert.Single(Regex.Matches(sent, "EjecutarSQL"));
-                    Assert.Single(Regex.Matches(sent, "AS_ApplyUpdates"));
-                }
-                finally
-                {
-                    host.Close();
-                }
+                Assert.Throws<COMException>(() => curso.EjecutarSQL(new object[] { "DELETE FROM T" }, out dataOut, out error));
+                Assert.Throws<COMException>(() => curso.AS_ApplyUpdates("proveedor", new byte[] { 1 }, 0, out count, ref owner));
+                Assert.Equal(1, curso.Generic(new object[] { "consulta" }, out dataOut));
+                string sent = server.Printed.ToString().Substring(printed);
+                Assert.Single(Regex.Matches(sent, "EjecutarSQL"));
+                Assert.Single(Regex.Matches(sent, "AS_ApplyUpdates"));
             }
         }
 
