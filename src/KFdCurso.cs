@@ -280,7 +280,7 @@ namespace KFdCursoBD
 
             catch (FaultException faultEx) { throw new COMException(faultEx.Message); }
             catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); ; }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
         public void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT)
@@ -293,7 +293,7 @@ namespace KFdCursoBD
             }
             catch (FaultException faultEx) { throw new COMException(faultEx.Message); }
             catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); ; }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }        
         public int GenerarRMT(object pDataIN)
@@ -306,7 +306,7 @@ namespace KFdCursoBD
             }
             catch (FaultException faultEx) { throw new COMException(faultEx.Message); }
             catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); ; }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
         public void AsignaEmpresa(object pDataIN)
@@ -319,7 +319,7 @@ namespace KFdCursoBD
 
             catch (FaultException faultEx) { throw new COMException(faultEx.Message); }
             catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
-            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); ; }
+            catch (TimeoutException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
             catch (Exception ex) { throw new COMException(ex.GetType().FullName + "  " + ex.Message); }
         }
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
