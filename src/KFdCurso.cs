@@ -99,7 +99,7 @@ namespace KFdCursoBD
             if (Params is DBNull)
                 Params = "";
             object[] vParams;
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 vParams = (object[])Params;
             else
             {
