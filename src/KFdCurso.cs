@@ -301,8 +301,7 @@ namespace KFdCursoBD
             try
             {
                 object[] vArrParameter = (object[])pDataIN;
-                int vRetorno = com.GenerarRMT(vArrParameter);
-                return vRetorno;
+                return com.GenerarRMT(vArrParameter);
             }
             catch (FaultException faultEx) { throw new COMException(faultEx.Message); }
             catch (CommunicationException ex) { throw new COMException(ex.GetType().FullName + "  " + Message); }
@@ -325,11 +324,10 @@ namespace KFdCursoBD
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
             object[] v_pDataIN;
-            int result;
             try
             {
                 v_pDataIN = (object[])pDataIN;
-                result = com.EjecutarSQL(v_pDataIN, out v_pDataIN, out pStError);
+                int result = com.EjecutarSQL(v_pDataIN, out v_pDataIN, out pStError);
                 pDataOUT = v_pDataIN;
                 return result;
             }
