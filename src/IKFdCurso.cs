@@ -13,6 +13,7 @@ namespace KFdCursoBD
         /// <summary>
         /// Has to be called first, since it creates the service channel that every other member
         /// uses.
+        /// valueA is the application server's host and valueB its port.
         /// </summary>
         void Set_Appserver(string valueA, string valueB);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);

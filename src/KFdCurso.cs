@@ -25,8 +25,8 @@ namespace KFdCursoBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
         /// <summary>
         /// User-facing text for a lost connection or timeout. It is appended to the exception type
         /// name in the COM error.
@@ -42,7 +42,7 @@ namespace KFdCursoBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Login replays the input saved by the last ProgramLogin call. So a reconnect only
             // works after the client has logged in once on this instance. A return of 1 is treated
             // as failure, and the service's error text becomes the COM error.
@@ -57,8 +57,8 @@ namespace KFdCursoBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKFdCursoWCF>(valueA, valueB).Channel;
