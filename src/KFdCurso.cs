@@ -348,7 +348,7 @@ namespace KFdCursoBD
         }
 
         /// <summary>
-        /// Nothing subscribes this handler in the code shown.
+        /// Nothing subscribes this handler.
         /// </summary>
         private void OnChannelFaulted(object sender, EventArgs e)
         {}
